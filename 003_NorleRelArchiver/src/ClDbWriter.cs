@@ -249,12 +249,12 @@ namespace NorleRel.Archiver
                     cmd.CommandText = string.Format("INSERT INTO [{0}](Time{1}) VALUES('{2}'{3})", rule.Name, sqlstr, d2.ToString("yyyy-MM-dd HH:mm:ss"), values);
                 }
 
-                // The flag is cleared before the insert runs, so a failed first insert still
-                // leaves later rows without Flag 1.
+                cmd.ExecuteNonQuery();
+
+                // The flag is cleared only after the insert succeeds, so when the first insert
+                // fails the next row still gets Flag 1.
                 if (rule.isFirst)
                     rule.isFirst = false;
-
-                cmd.ExecuteNonQuery();
 
             }
             catch (Exception ex)

@@ -138,6 +138,8 @@ namespace NorleRel.Archiver
 
                     _DataSource.Add(item);
                 }
+                // Sorted like the GetSchema overloads; the SQLite query has no ORDER BY.
+                _DataSource.Sort();
             }
             catch (SqlException SqlEx)
             {

@@ -99,15 +99,4 @@ namespace BraviMex
         [DataMember]
         public int ChannelID;
     }
-
-    /// <summary>
-    /// 测点状态标志
-    /// </summary>
-    public enum ChannelStatusFlags
-    {
-        Unknown = 0,
-        Good = 1,
-        Bad = 2,
-        NotUsed = 65535,
-    }
 }

@@ -8,6 +8,7 @@ using System.Data;
 using System.Xml;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Rule = NorleRel.Archiver.Rule;
 
 namespace BraviMex
 {
@@ -163,6 +164,17 @@ namespace BraviMex
             {
             }
             return null;
+        }
+        /// <summary>
+        /// 数据表(含架构)转为XML
+        /// </summary>
+        private static XmlDocument TableXml(DataTable dt)
+        {
+            StringWriter writer = new StringWriter();
+            dt.WriteXml(writer, XmlWriteMode.WriteSchema);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(writer.ToString());
+            return doc;
         }
         #region 获取参数属性,定义的测点属性等
 
@@ -334,6 +346,8 @@ namespace BraviMex
                     }
 
                     DataTable dt = ArchiverMain.Current.GetChannelData(from, to, cnlist, TabName);
+                    if (dt != null)
+                        return TableXml(dt);
                 }
             }
             catch (Exception e) { 
@@ -369,6 +383,8 @@ namespace BraviMex
                     }
 
                     DataTable dt = ClArchiverMain.Current.GetChannelData(from, to, cnlist, TabName);
+                    if (dt != null)
+                        return TableXml(dt);
                 }
             }
             catch (Exception e)

@@ -166,7 +166,7 @@ namespace VisualControls.WpfControls
             {
                 if (Env.Instance != null)
                 {
-                    if (Env.Current.Mode > EnvRunMode.WinForm_Design)
+                    if (Env.Current.Mode > EnvMode.WinForm_Design)
                     {
                         ch = Env.Current.GetChannel(ChannelName);
                         if (ch != null)
