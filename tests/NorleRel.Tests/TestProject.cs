@@ -1,7 +1,10 @@
 using System;
+using System.Data;
+using System.Data.SQLite;
 using System.IO;
 using System.IO.Compression;
 using System.ServiceModel;
+using System.Transactions;
 using NorleRel.Archiver;
 using NorleRel.Common;
 using Xunit;
@@ -31,18 +34,26 @@ namespace NorleRel.Tests
   </clarchiver>
 </project>";
 
-        public static string Write(string xml = Xml)
+        public static string Write()
         {
+            // Mono 的 net.tcp 通道打开时在当前线程上留下环境事务, 之后在这个线程上打开的
+            // SQLite 连接会加入这个永不提交的事务; 每个测试开始时清除它
+            Transaction.Current = null;
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             string file = Path.Combine(dir, "Test.csa");
-            File.WriteAllText(file, xml);
+            File.WriteAllText(file, Xml);
             return file;
         }
 
-        public static Env Load(string xml = Xml)
+        public static Env Load()
         {
-            Env env = Env.Load(Write(xml));
+            return Load(Write());
+        }
+
+        public static Env Load(string file)
+        {
+            Env env = Env.Load(file);
             ArchiverMain.Load(env.Project);
             ClArchiverMain.Load(env.Project);
             env.Run();
@@ -60,6 +71,24 @@ namespace NorleRel.Tests
         {
             return ChannelFactory<T>.CreateChannel(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://localhost:" + port + "/" + name));
+        }
+
+        /// <summary>
+        /// 在项目目录的 SQLite 数据库中执行 SQL, 返回结果表
+        /// </summary>
+        public static DataTable Sql(string projectFile, string db, string sql)
+        {
+            string file = Path.Combine(Path.GetDirectoryName(projectFile), db);
+            using (var conn = new SQLiteConnection("Data Source=" + file))
+            {
+                conn.Open();
+                var cmd = conn.CreateCommand();
+                cmd.CommandText = sql;
+                var table = new DataTable();
+                using (var reader = cmd.ExecuteReader())
+                    table.Load(reader);
+                return table;
+            }
         }
 
         public static string Gunzip(byte[] data)
