@@ -118,7 +118,7 @@ namespace NorleRel.Archiver
 
                 List<string> newColumnNames = new List<string>();
 
-                List<DBHelper.SqlColumn> columns = DBHelper.GetSqlColumns(conn, string.Format("select * from {0}", rule.Name));
+                List<DBHelper.SqlColumn> columns = DBHelper.GetSqlColumns(conn, string.Format("select * from [{0}]", rule.Name));
 
                 // Only missing columns are added; existing columns that no longer match a channel
                 // are left in place.
@@ -178,7 +178,7 @@ namespace NorleRel.Archiver
                 else
                 {
                     System.Data.Common.DbCommand cmd = dbConnection.CreateCommand();
-                    cmd.CommandText = String.Format("SELECT  * FROM {0};", tableName);
+                    cmd.CommandText = String.Format("SELECT  * FROM [{0}];", tableName);
                     cmd.ExecuteScalar();
                 }
             }
@@ -206,9 +206,10 @@ namespace NorleRel.Archiver
 
         /// <summary>
         /// Inserts one row stamped with local time for the channels that have a value; channels
-        /// with no value are left out, so their columns stay null. On failure the table is dropped
-        /// and rebuilt once per rule; later failures are only logged. Returns false when the rule
-        /// has no channels or the write fails.
+        /// with no value are left out, so their columns stay null. When the database refuses the
+        /// insert the table is dropped and rebuilt once per rule; later failures, and a value that
+        /// cannot be converted, are only logged. Returns false when the rule has no channels or the
+        /// write fails.
         /// </summary>
         public bool WriteChannels(Rule rule)
         {
@@ -259,7 +260,7 @@ namespace NorleRel.Archiver
             }
             catch (Exception ex)
             {
-                if (!rule.reCreate)
+                if (!rule.reCreate && ex is DbException)
                     ReCreateTable(rule);
                 else
                     Common.Env.Current.Logger.LogError("ColumnTypeArchiver", "WriteError:" + ex.Message);
@@ -279,7 +280,7 @@ namespace NorleRel.Archiver
             {
                 r.reCreate = true;
                 DbCommand cmd = dbConnection.CreateCommand();
-                cmd.CommandText = "Drop Table " + r.Name;
+                cmd.CommandText = "Drop Table [" + r.Name + "]";
                 cmd.ExecuteNonQuery();
 
                 string strsql = "";

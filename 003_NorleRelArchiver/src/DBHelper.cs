@@ -151,6 +151,8 @@ namespace NorleRel.Archiver
             }
             finally
             {
+                if (dataReader != null)
+                    dataReader.Close();
                 if ((cnSQL != null) && (sqlCommand != null))
                 {
                     sqlCommand.Dispose();
@@ -171,6 +173,9 @@ namespace NorleRel.Archiver
                 System.Data.DataTable data = con.GetSchema(SqlClientMetaDataCollectionNames.Tables);
                 foreach (System.Data.DataRow r in data.Rows)
                 {
+                    // The Tables collection also holds the views, which the Views collection adds.
+                    if ((string)r["table_type"] == "VIEW")
+                        continue;
                     SqlSchemaInfo item = new SqlSchemaInfo();
                     item.Type = "TABLE";
                     string schema = r["table_schema"] as string;
@@ -211,6 +216,9 @@ namespace NorleRel.Archiver
                 System.Data.DataTable data = con.GetSchema(OleDbMetaDataCollectionNames.Tables);
                 foreach (System.Data.DataRow r in data.Rows)
                 {
+                    // Only user tables; views come from the Views collection.
+                    if ((string)r["table_type"] != "TABLE")
+                        continue;
                     SqlSchemaInfo item = new SqlSchemaInfo();
                     item.Type = "TABLE";
                     item.Name = (string)r["table_name"];

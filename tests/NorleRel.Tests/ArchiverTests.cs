@@ -76,6 +76,23 @@ namespace NorleRel.Tests
         }
 
         [Fact]
+        public void ValueThatCannotBeConvertedKeepsTheTablesHistory()
+        {
+            string file = TestProject.Write();
+            TestProject.Sql(file, "ClArchive.db", "CREATE TABLE Trend (id INTEGER PRIMARY KEY AUTOINCREMENT, Time DATETIME, [P1.Temp] REAL, " +
+                "[P1.Pump] REAL, Flag SMALLINT); INSERT INTO Trend (Time, [P1.Temp]) VALUES ('2026-01-01 00:00:00', 18.25)");
+
+            DataTable rows = RunUntil(file, t => t.Rows.Count >= 2, env =>
+            {
+                env.GetChannel("P1.Temp").Value = "n/a";
+                Thread.Sleep(2500);
+                env.GetChannel("P1.Temp").Value = 21.5;
+            });
+
+            Assert.Equal(new object[] { 18.25, 21.5 }, rows.Rows.Cast<DataRow>().Take(2).Select(r => r["P1.Temp"]));
+        }
+
+        [Fact]
         public void ValueChangedConditionIsNotForColumnStorage()
         {
             var condition = new ValueChangedCondition();
