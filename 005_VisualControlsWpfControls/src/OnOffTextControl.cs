@@ -311,8 +311,10 @@ namespace VisualControls.WpfControls
             {
                 if ((Env.Instance != null) && (Env.Current.Mode > EnvMode.Stop))
                 {
-                    // Saved before any red is applied so OnUpdate can restore it.
-                    _background = this.Background;
+                    // Saved before any red is applied so OnUpdate can restore it; a control
+                    // loaded again while red keeps the background saved before.
+                    if (this.Background != _badbackground)
+                        _background = this.Background;
                     ch = Env.Current.GetChannel(ChannelName);
 
                     if (ch != null)
@@ -361,8 +363,8 @@ namespace VisualControls.WpfControls
                 // nothing.
                 if (this.ch != null)
                 {
-                    // The on/off colours set below replace this background whenever the value
-                    // converts. Red stays only when the conversion fails.
+                    // The on/off backgrounds set below leave red in place, so a bad channel
+                    // stays red whatever its value.
                     if (ch.StatusFlags == ChannelStatusFlags.NotTransfer || (ch.StatusFlags == ChannelStatusFlags.Bad))
                     {
                         this.Background = _badbackground;
@@ -386,13 +388,15 @@ namespace VisualControls.WpfControls
                         bool on = (bool)System.Convert.ChangeType(ch.Value, typeof(System.Boolean));
                         if (on)
                         {
-                            this.Background = OnBackground;
+                            if (this.Background != _badbackground)
+                                this.Background = OnBackground;
                             this.Foreground = OnForeground;
                             this.Content = OnText;
                         }
                         else
                         {
-                            this.Background = OffBackground;
+                            if (this.Background != _badbackground)
+                                this.Background = OffBackground;
                             this.Foreground = OffForeground;
                             this.Content = OffText;
                         }

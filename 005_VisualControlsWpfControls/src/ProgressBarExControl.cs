@@ -138,12 +138,12 @@ namespace VisualControls.WpfControls
             string from = "";
             if (hor)
             {
-                from = string.Format("<div style=\"id:{9};position:absolute;left:{0}px;top:{1}px;width:{2}px;height:{3}px;{4}\" {5}><div id=\"{6}\" style=\"position:absolute;height:{7}px;width:0px;{8}\"></div></div>"
+                from = string.Format("<div id=\"{9}\" style=\"position:absolute;left:{0}px;top:{1}px;width:{2}px;height:{3}px;{4}\" {5}><div id=\"{6}\" style=\"position:absolute;height:{7}px;width:0px;{8}\"></div></div>"
                     , x, y, w, h, style, scriptclick, tagid, h, forestyle, tagid + "_border");
             }
             else
             {
-                from = string.Format("<div style=\"id:{9};position:absolute;left:{0}px;top:{1}px;width:{2}px;height:{3}px;{4}\" {5}><div id=\"{6}\" style=\"position:absolute;width:{7}px;height:0px;{8}\"></div></div>"
+                from = string.Format("<div id=\"{9}\" style=\"position:absolute;left:{0}px;top:{1}px;width:{2}px;height:{3}px;{4}\" {5}><div id=\"{6}\" style=\"position:absolute;width:{7}px;height:0px;{8}\"></div></div>"
                     , x, y, w, h, style, scriptclick, tagid, w, forestyle, tagid + "_border");
             }
             tag.taghtml = from;

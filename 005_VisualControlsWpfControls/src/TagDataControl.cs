@@ -257,8 +257,9 @@ namespace VisualControls.WpfControls
                 if ((Env.Instance != null) && (Env.Current.Mode > EnvMode.Stop))
                 {
                     // Captured before any red is applied, so SetText can restore the configured
-                    // background.
-                    _background = this.Background;
+                    // background; a control loaded again while red keeps the one captured before.
+                    if (this.Background != _badbackground)
+                        _background = this.Background;
                     ch = Env.Current.GetChannel(ChannelName);
 
                     if (ch != null)
