@@ -264,7 +264,7 @@ namespace BraviMex
                                 sb.Append(s1);
                             }
 
-                            byte[] ptr = Encoding.ASCII.GetBytes(sb.ToString());
+                            byte[] ptr = Encoding.UTF8.GetBytes(sb.ToString());
                             MemoryStream mms = new MemoryStream(ptr);
                             byte[] tem=GZip.GZipStream(mms);
                             if (tem != null)
@@ -301,7 +301,7 @@ namespace BraviMex
                             }
                         }
 
-                        byte[] ptr = Encoding.ASCII.GetBytes(sb.ToString());
+                        byte[] ptr = Encoding.UTF8.GetBytes(sb.ToString());
                         MemoryStream mms = new MemoryStream(ptr);
                         byte[] tem=GZip.GZipStream(mms);
                         if (tem != null)

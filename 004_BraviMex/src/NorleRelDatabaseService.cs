@@ -5,6 +5,7 @@ using NorleRel.Common;
 using NorleRel.Interfaces;
 using NorleRel.Archiver;
 using System.Data;
+using System.Diagnostics;
 using System.Xml;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -50,6 +51,7 @@ namespace BraviMex
             }
             catch (Exception e)
             {
+                EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
             }
             return new byte[0];
         }
@@ -73,6 +75,7 @@ namespace BraviMex
             }
             catch (Exception e)
             {
+                EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
             }
             return  new byte[0] ;
         }
@@ -112,6 +115,7 @@ namespace BraviMex
             }
             catch (Exception e)
             {
+                EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
             }
             return new byte[0];
         }
@@ -139,6 +143,7 @@ namespace BraviMex
             }
             catch (Exception e)
             {
+                EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
             }
             return new byte[0];
         }
@@ -162,6 +167,7 @@ namespace BraviMex
             }
             catch (Exception e)
             {
+                EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
             }
             return null;
         }
@@ -246,6 +252,7 @@ namespace BraviMex
                 return GZip.GZipStream(outstream);
             }
             catch (Exception e) {
+                EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
             }
 			return new byte[0];
         }
@@ -316,6 +323,7 @@ namespace BraviMex
                 return doc;
             }
             catch (Exception e) {
+                EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
             }
 			return null;
         }
@@ -351,6 +359,7 @@ namespace BraviMex
                 }
             }
             catch (Exception e) { 
+                EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
             }
             return null;
 		}
@@ -389,6 +398,7 @@ namespace BraviMex
             }
             catch (Exception e)
             {
+                EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
             }
             return null;
 		}
