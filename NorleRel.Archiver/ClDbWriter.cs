@@ -221,14 +221,14 @@ namespace NorleRel.Archiver
                 DbCommand cmd = dbConnection.CreateCommand();
                 cmd.Connection = dbConnection;
 
-                DateTime d2 = DateTime.Now;
+                DateTime now = DateTime.Now;
 
                 string sqlstr = "";
                 string values = "";
                 foreach (var item in rule.Channels)
                 {
                     var channel = item.Channel;
-                    if (channel != null && channel.Value != null && channel.Value != null)
+                    if (channel != null && channel.Value != null)
                     {
                         sqlstr += ",[" + item.PluginId + "." + item.ChannelName + "]";
                         // Values are converted with the current culture but written with the
@@ -243,11 +243,11 @@ namespace NorleRel.Archiver
                 // recording run begins; later rows leave Flag null.
                 if (rule.isFirst)
                 {
-                    cmd.CommandText = string.Format("INSERT INTO [{0}](Time{1},Flag) VALUES('{2}'{3},1)", rule.Name, sqlstr, d2.ToString("yyyy-MM-dd HH:mm:ss"), values);
+                    cmd.CommandText = string.Format("INSERT INTO [{0}](Time{1},Flag) VALUES('{2}'{3},1)", rule.Name, sqlstr, now.ToString("yyyy-MM-dd HH:mm:ss"), values);
                 }
                 else
                 {
-                    cmd.CommandText = string.Format("INSERT INTO [{0}](Time{1}) VALUES('{2}'{3})", rule.Name, sqlstr, d2.ToString("yyyy-MM-dd HH:mm:ss"), values);
+                    cmd.CommandText = string.Format("INSERT INTO [{0}](Time{1}) VALUES('{2}'{3})", rule.Name, sqlstr, now.ToString("yyyy-MM-dd HH:mm:ss"), values);
                 }
 
                 cmd.ExecuteNonQuery();
