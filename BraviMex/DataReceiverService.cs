@@ -98,7 +98,7 @@ namespace BraviMex
 
                 }
             }
-            return blogin; ;
+            return blogin;
         }
         /// <summary>
         /// 结束
@@ -203,15 +203,15 @@ namespace BraviMex
                         all = true;
                         firstRead = false;
                     }
-                    ChannelState[] strs= _clientData.GetData(all);
-                    if (strs.Length > 0)
+                    ChannelState[] states = _clientData.GetData(all);
+                    if (states.Length > 0)
                     {
                         try
                         {
                             XmlDocument doc = new XmlDocument();
                             XmlElement root = doc.CreateElement("datas");
                             
-                            foreach (ChannelState cs in strs) {
+                            foreach (ChannelState cs in states) {
                                 XmlElement drElement = doc.CreateElement("data");
                                 drElement.SetAttribute("id", cs.ServerID.ToString());
                                 drElement.SetAttribute("state", ((int)cs.Status).ToString());
@@ -227,9 +227,9 @@ namespace BraviMex
                             MemoryStream outstream = new MemoryStream();
                             doc.Save(outstream);
 
-                          byte[] tem=GZip.GZipStream(outstream);
-                          if (tem != null)
-                              return tem;
+                          byte[] zipped = GZip.GZipStream(outstream);
+                          if (zipped != null)
+                              return zipped;
                         }
                         catch (Exception e) {
 						EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
@@ -253,22 +253,19 @@ namespace BraviMex
                         all = true;
                         firstRead = false;
                     }
-                    ChannelState[] strs = _clientData.GetData(all);
-                    if (strs.Length > 0)
+                    ChannelState[] states = _clientData.GetData(all);
+                    if (states.Length > 0)
                     {
                         try
                         {
                             StringBuilder sb=new StringBuilder ();
-                            foreach (ChannelState cs in strs) {
-                                string s1 = string.Format("{0},{1},{2},{3},{4}\r\n", cs.ServerID, (int)cs.Status, cs.Type, cs.ModifyTime.ToString("yyyy-M-d HH:m:s"), cs.Value);
-                                sb.Append(s1);
+                            foreach (ChannelState cs in states) {
+                                sb.AppendFormat("{0},{1},{2},{3},{4}\r\n", cs.ServerID, (int)cs.Status, cs.Type, cs.ModifyTime.ToString("yyyy-M-d HH:m:s"), cs.Value);
                             }
 
-                            byte[] ptr = Encoding.UTF8.GetBytes(sb.ToString());
-                            MemoryStream mms = new MemoryStream(ptr);
-                            byte[] tem=GZip.GZipStream(mms);
-                            if (tem != null)
-                                return tem;
+                            byte[] zipped = GZip.GZipStream(new MemoryStream(Encoding.UTF8.GetBytes(sb.ToString())));
+                            if (zipped != null)
+                                return zipped;
                         }
                         catch (Exception e) {
 						EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
@@ -296,16 +293,13 @@ namespace BraviMex
                         {
                             IChannel ch = Env.Current.GetChannel(rch.ChannelName);
                             if (ch != null) {
-                                string s1 = string.Format("{0},{1},{2},{3},{4}\r\n", rch.ChannelID, (int)ch.StatusFlags, ch.Type.Name, ch.ModifyTime.ToString("yyyy-M-d HH:m:s"), ch.Value.ToString());
-                                sb.Append(s1);
+                                sb.AppendFormat("{0},{1},{2},{3},{4}\r\n", rch.ChannelID, (int)ch.StatusFlags, ch.Type.Name, ch.ModifyTime.ToString("yyyy-M-d HH:m:s"), ch.Value.ToString());
                             }
                         }
 
-                        byte[] ptr = Encoding.UTF8.GetBytes(sb.ToString());
-                        MemoryStream mms = new MemoryStream(ptr);
-                        byte[] tem=GZip.GZipStream(mms);
-                        if (tem != null)
-                            return tem;
+                        byte[] zipped = GZip.GZipStream(new MemoryStream(Encoding.UTF8.GetBytes(sb.ToString())));
+                        if (zipped != null)
+                            return zipped;
                     }
                     catch (Exception e) {
 						EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
@@ -350,9 +344,9 @@ namespace BraviMex
                         MemoryStream outstream = new MemoryStream();
                         doc.Save(outstream);
 
-                        byte[] tem=GZip.GZipStream(outstream);
-                        if (tem != null)
-                            return tem;
+                        byte[] zipped = GZip.GZipStream(outstream);
+                        if (zipped != null)
+                            return zipped;
                     }
                     catch (Exception e) {
 						EventWriter.LogEvent(e.Message, EventLogEntryType.Error);
