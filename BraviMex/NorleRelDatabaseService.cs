@@ -198,11 +198,11 @@ namespace BraviMex
                     XmlElement archiver = doc.CreateElement("archiver");
                 Rule[] rules = ArchiverMain.Current.ChannelsSettings.Rules;
                 foreach (Rule rule in rules) {
-                    XmlElement ruleelemt = doc.CreateElement("rule");
-                    ruleelemt.SetAttribute("name", rule.Name);
+                    XmlElement ruleElement = doc.CreateElement("rule");
+                    ruleElement.SetAttribute("name", rule.Name);
                     foreach (string ch in rule.ChannelNames) {
                         XmlElement channel = doc.CreateElement("tag");
-                        NorleRel.Interfaces.IChannel icn = Env.Current.GetChannel(ch);
+                        IChannel icn = Env.Current.GetChannel(ch);
                         if(icn != null) //判断是否有测点配置改变
                         {
                             channel.SetAttribute("name", ch);
@@ -212,10 +212,10 @@ namespace BraviMex
                         channel.SetAttribute("min", icn.RangeMin.ToString());
                             channel.SetAttribute("desc", icn.Description);
 
-                            ruleelemt.AppendChild(channel);
+                            ruleElement.AppendChild(channel);
                         }
                 }
-                    archiver.AppendChild(ruleelemt);
+                    archiver.AppendChild(ruleElement);
                 }
                 root.AppendChild(archiver);
                 }
@@ -225,12 +225,12 @@ namespace BraviMex
                     Rule[] rules = ClArchiverMain.Current.ChannelsSettings.Rules;
                     foreach (Rule rule in rules)
                     {
-                        XmlElement ruleelemt = doc.CreateElement("rule");
-                        ruleelemt.SetAttribute("name", rule.Name);
+                        XmlElement ruleElement = doc.CreateElement("rule");
+                        ruleElement.SetAttribute("name", rule.Name);
                         foreach (string ch in rule.ChannelNames)
                         {
                             XmlElement channel = doc.CreateElement("tag");
-                            NorleRel.Interfaces.IChannel icn = Env.Current.GetChannel(ch);
+                            IChannel icn = Env.Current.GetChannel(ch);
                             if (icn != null) //判断是否有测点配置改变
                             {
                                 channel.SetAttribute("name", ch);
@@ -239,10 +239,10 @@ namespace BraviMex
                                 channel.SetAttribute("max", icn.RangeMax.ToString());
                                 channel.SetAttribute("min", icn.RangeMin.ToString());
                                 channel.SetAttribute("desc", icn.Description);
-                                ruleelemt.AppendChild(channel);
+                                ruleElement.AppendChild(channel);
                             }
                         }
-                        clarchiver.AppendChild(ruleelemt);
+                        clarchiver.AppendChild(ruleElement);
                     }
                     root.AppendChild(clarchiver);
                 }
@@ -270,11 +270,11 @@ namespace BraviMex
                     XmlElement archiver = doc.CreateElement("archiver");
                 Rule[] rules = ArchiverMain.Current.ChannelsSettings.Rules;
                 foreach (Rule rule in rules) {
-                    XmlElement ruleelemt = doc.CreateElement("rule");
-                    ruleelemt.SetAttribute("name", rule.Name);
+                    XmlElement ruleElement = doc.CreateElement("rule");
+                    ruleElement.SetAttribute("name", rule.Name);
                     foreach (string ch in rule.ChannelNames) {
                         XmlElement channel = doc.CreateElement("tag");
-                        NorleRel.Interfaces.IChannel icn = Env.Current.GetChannel(ch);
+                        IChannel icn = Env.Current.GetChannel(ch);
                         if(icn != null) //判断是否有测点配置改变
                         {
                             channel.SetAttribute("name", ch);
@@ -283,10 +283,10 @@ namespace BraviMex
                         channel.SetAttribute("max", icn.RangeMax.ToString());
                         channel.SetAttribute("min", icn.RangeMin.ToString());
                             channel.SetAttribute("desc", icn.Description);
-                            ruleelemt.AppendChild(channel);
+                            ruleElement.AppendChild(channel);
                         }
                 }
-                    archiver.AppendChild(ruleelemt);
+                    archiver.AppendChild(ruleElement);
                 }
                 root.AppendChild(archiver);
                 }
@@ -296,12 +296,12 @@ namespace BraviMex
                     Rule[] rules = ClArchiverMain.Current.ChannelsSettings.Rules;
                     foreach (Rule rule in rules)
                     {
-                        XmlElement ruleelemt = doc.CreateElement("rule");
-                        ruleelemt.SetAttribute("name", rule.Name);
+                        XmlElement ruleElement = doc.CreateElement("rule");
+                        ruleElement.SetAttribute("name", rule.Name);
                         foreach (string ch in rule.ChannelNames)
                         {
                             XmlElement channel = doc.CreateElement("tag");
-                            NorleRel.Interfaces.IChannel icn = Env.Current.GetChannel(ch);
+                            IChannel icn = Env.Current.GetChannel(ch);
                             if (icn != null) //判断是否有测点配置改变
                             {
                                 channel.SetAttribute("name", ch);
@@ -310,16 +310,14 @@ namespace BraviMex
                                 channel.SetAttribute("max", icn.RangeMax.ToString());
                                 channel.SetAttribute("min", icn.RangeMin.ToString());
                             channel.SetAttribute("desc", icn.Description);
-                                ruleelemt.AppendChild(channel);
+                                ruleElement.AppendChild(channel);
                 }
                 }
-                        clarchiver.AppendChild(ruleelemt);
+                        clarchiver.AppendChild(ruleElement);
                     }
                     root.AppendChild(clarchiver);
                 }
                 doc.AppendChild(root);
-                MemoryStream outstream = new MemoryStream();
-                doc.Save(outstream);
                 return doc;
             }
             catch (Exception e) {
