@@ -25,8 +25,7 @@ namespace NorleRel.Designer.Views.ProjectNodes
             Dictionary<string, TreeNode> existingNodesMap)
         {
             // Builds the tree item exactly as the base entry does, adding nothing.
-            var node = base.CreateTreeNode(nodes, existingNodesMap);
-            return node;
+            return base.CreateTreeNode(nodes, existingNodesMap);
         }
  
         public override bool CanRename
