@@ -40,8 +40,7 @@ namespace VisualControls.WpfControls
 
         public UIElement CreateControl()
         {
-            var ctrl = new AlarmControl();
-            return ctrl;
+            return new AlarmControl();
         }
 
         public object Tag

@@ -42,8 +42,7 @@ namespace VisualControls.WpfControls
 
         public UIElement CreateControl()
         {
-            var ctrl = new OnOffTextControl();
-            return ctrl;
+            return new OnOffTextControl();
         }
 
         public object Tag

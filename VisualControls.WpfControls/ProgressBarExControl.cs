@@ -135,18 +135,18 @@ namespace VisualControls.WpfControls
             // Orientation decides which dimension of the fill stays fixed: full height when
             // horizontal, full width when vertical.
             bool hor = Orientation == System.Windows.Controls.Orientation.Horizontal;
-            string from = "";
+            string html = "";
             if (hor)
             {
-                from = string.Format("<div id=\"{9}\" style=\"position:absolute;left:{0}px;top:{1}px;width:{2}px;height:{3}px;{4}\" {5}><div id=\"{6}\" style=\"position:absolute;height:{7}px;width:0px;{8}\"></div></div>"
+                html = string.Format("<div id=\"{9}\" style=\"position:absolute;left:{0}px;top:{1}px;width:{2}px;height:{3}px;{4}\" {5}><div id=\"{6}\" style=\"position:absolute;height:{7}px;width:0px;{8}\"></div></div>"
                     , x, y, w, h, style, scriptclick, tagid, h, forestyle, tagid + "_border");
             }
             else
             {
-                from = string.Format("<div id=\"{9}\" style=\"position:absolute;left:{0}px;top:{1}px;width:{2}px;height:{3}px;{4}\" {5}><div id=\"{6}\" style=\"position:absolute;width:{7}px;height:0px;{8}\"></div></div>"
+                html = string.Format("<div id=\"{9}\" style=\"position:absolute;left:{0}px;top:{1}px;width:{2}px;height:{3}px;{4}\" {5}><div id=\"{6}\" style=\"position:absolute;width:{7}px;height:0px;{8}\"></div></div>"
                     , x, y, w, h, style, scriptclick, tagid, w, forestyle, tagid + "_border");
             }
-            tag.taghtml = from;
+            tag.taghtml = html;
             string phor = "false";
             if (hor)
             {
@@ -202,8 +202,7 @@ namespace VisualControls.WpfControls
                 try
                 {
                     // Values that cannot convert to double leave the bar unchanged.
-                    double val = (double)Convert.ChangeType(ch.Value, typeof(double));
-                    Value = val;
+                    Value = (double)Convert.ChangeType(ch.Value, typeof(double));
                 }
                 catch (Exception)
                 {

@@ -42,8 +42,7 @@ namespace VisualControls.WpfControls
 
         public UIElement CreateControl()
         {
-            var ctrl = new ProgressBarExControl();
-            return ctrl;
+            return new ProgressBarExControl();
         }
 
         public object Tag

@@ -42,8 +42,7 @@ namespace VisualControls.WpfControls
 
         public UIElement CreateControl()
         {
-            var ctrl = new TagDataControl();
-            return ctrl;
+            return new TagDataControl();
         }
 
         public object Tag
